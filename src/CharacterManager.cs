@@ -814,7 +814,7 @@ public class CharacterManager : MonoBehaviour
 
         for (int i = 0; i < lockAnims.Length; i++)
         {
-            charIconAnims[i].Play(0, 0, Random.value);
+            lockAnims[i].Play(0, 0, Random.value);
         }
         
         for (int i = 0; i < charIcons.Length; i++)

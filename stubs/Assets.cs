@@ -30,6 +30,7 @@ namespace UnityEngine
     public class Animator : Component
     {
         public string lastTrigger;
+        public bool isPlaying;
 
         public void SetTrigger(string name)
         {
@@ -38,6 +39,7 @@ namespace UnityEngine
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
+            isPlaying = true;
         }
     }
 

@@ -25,6 +25,7 @@ public class ShopTests
         Assert.Equal(Vector3.one, c.lockIconRectTransforms[1].localScale);
         Assert.Equal(new[] { Color.white, Color.white, Color.black, Color.black }, c.roadIcons.Select(icon => icon.color));
         Assert.Equal(new[] { Color.white, Color.white, new Color(1, 1, 1, 0), Color.white }, c.trailIcons.Select(icon => icon.color));
+        Assert.All(c.lockAnims, anim => Assert.True(anim.isPlaying));
 
         Assert.Equal("7", c.videoText.text);
         Assert.Equal(new[] { "0", "5", "10", "15", "20", "25", "FOLLOW", "FOLLOW" }, c.videoCostTexts.Select(text => text.text));
