@@ -805,7 +805,7 @@ public class CharacterManager : MonoBehaviour
         SetCharMeshes();
         // The page index comes from integer division. With itemPerPage 6, character 7 is on page
         // 1.
-        selectorPageRectTransform.anchoredPosition = shopManager.charPageRectTransforms[Mathf.FloorToInt(currentCharacter / shopManager.itemPerPage)].anchoredPosition;
+        selectorPageRectTransform.anchoredPosition = shopManager.charPageRectTransforms[currentCharacter / shopManager.itemPerPage].anchoredPosition;
         selectorRectTransform.anchoredPosition = lockIconRectTransforms[currentCharacter].anchoredPosition;
 
         // Gems are stored under the VideoCount key.
@@ -1021,7 +1021,7 @@ public class CharacterManager : MonoBehaviour
             SetCharMeshes();
             Managers.soundManager.PlaySelectCharSound();
 
-            selectorPageRectTransform.anchoredPosition = shopManager.charPageRectTransforms[Mathf.FloorToInt(currentCharacter / shopManager.itemPerPage)].anchoredPosition;
+            selectorPageRectTransform.anchoredPosition = shopManager.charPageRectTransforms[currentCharacter / shopManager.itemPerPage].anchoredPosition;
             selectorRectTransform.anchoredPosition = lockIconRectTransforms[currentCharacter].anchoredPosition;
 
             charSelectorAnim.SetTrigger("Select");
@@ -1063,7 +1063,7 @@ public class CharacterManager : MonoBehaviour
             Managers.roadManager.ChangeSkin(index);
             Managers.soundManager.PlaySelectCharSound();
 
-            selectorRoadPageRectTransform.anchoredPosition = shopManager.roadPageRectTransforms[Mathf.FloorToInt(currentRoad / shopManager.itemPerPage)].anchoredPosition;
+            selectorRoadPageRectTransform.anchoredPosition = shopManager.roadPageRectTransforms[currentRoad / shopManager.itemPerPage].anchoredPosition;
             selectorRoadRectTransform.anchoredPosition = lockIconRoadRectTransforms[currentRoad].anchoredPosition;
 
             roadSelectorAnim.SetTrigger("Select");
@@ -1105,7 +1105,7 @@ public class CharacterManager : MonoBehaviour
             ChangeTrail(index);
             Managers.soundManager.PlaySelectCharSound();
 
-            selectorTrailPageRectTransform.anchoredPosition = shopManager.trailPageRectTransforms[Mathf.FloorToInt(currentTrail / shopManager.itemPerPage)].anchoredPosition;
+            selectorTrailPageRectTransform.anchoredPosition = shopManager.trailPageRectTransforms[currentTrail / shopManager.itemPerPage].anchoredPosition;
             selectorTrailRectTransform.anchoredPosition = lockIconTrailRectTransforms[currentTrail].anchoredPosition;
 
             trailSelectorAnim.SetTrigger("Select");
